@@ -1,0 +1,11 @@
+namespace torneTec.BusNavigator.BusMonitoringControl
+{
+    /// <summary>
+    /// Message type marker; JMonitorData always reports E.
+    /// </summary>
+    public enum MessageType
+    {
+        S,
+        E
+    }
+}
