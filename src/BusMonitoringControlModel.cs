@@ -6,7 +6,6 @@ using System.Threading;
 using torneTec.BusNavigator.Automation.Internal;
 using torneTec.BusNavigator.Automation;
 using torneTec.BusNavigator.BusConfigurationDocument;
-using torneTec.BusNavigator.BusNavigatorCommonTypes.BusMonitoringControl.TreeView;
 using torneTec.BusNavigator.Internal;
 
 namespace torneTec.BusNavigator.BusMonitoringControl
@@ -427,13 +426,12 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     // if next message is null then monitoring is completed or Pause monitoring has been invoked
                     if (monitoringMsgDAQList == null)
                     {
-                        // Clearing IsUpdating then resetting the trigger can drop a Set made by
-                        // OnNewMessages in between; that batch is then handled only when the next
-                        // one arrives.
                         IsUpdating = false;
                         //block this thread until monitoring message come.
                         m_TriggerToStartParsing.Reset();
-                        m_TriggerToStartParsing.WaitOne();
+                        // A batch queued, or a stop asked for, before the reset is not waited for.
+                        if (Queue.Synchronized(m_MessageQueue).Count == 0 && !m_StopMonitoring)
+                            m_TriggerToStartParsing.WaitOne();
                     }
                     else // still have messages to display
                     {

@@ -14,7 +14,6 @@ using System.Windows.Forms;
 
 using torneTec.BusNavigator.BusConfigurationDocument;
 using torneTec.BusNavigator.Internal;
-using torneTec.BusNavigator.BusNavigatorCommonTypes;
 #endregion
 
 namespace torneTec.BusNavigator.BusMonitoringControl

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using torneTec.BusNavigator.CmnDsBusNavigatorInterfaces;
 using System.Diagnostics.CodeAnalysis;
 
 namespace torneTec.BusNavigator.BusMonitoringControl

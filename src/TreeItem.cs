@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using torneTec.BusNavigator.CmnDsBusNavigatorInterfaces;
-using torneTec.BusNavigator.MF_Automation;
 using System.Globalization;
 using torneTec.BusNavigator.BusConfigurationDocument;
 using torneTec.BusNavigator.Automation;

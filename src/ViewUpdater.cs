@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using torneTec.BusNavigator.Internal;
 using torneTec.BusNavigator.BusConfigurationDocument;
-using torneTec.BusNavigator.BusMonitoringConfiguration;
 using torneTec.BusNavigator.Automation;
 using torneTec.BusNavigator.Automation.Internal;
 using torneTec.BusCodingLib;
@@ -282,7 +281,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                         {
                             TreeNode removedTreeNode = removedMonitorData.AssociatedView as TreeNode;
 
-                            if (this.m_BusMonitoringControlView.MonitoringView == MonitoringViewType.Normal
+                            if (this.m_BusMonitoringControlView.MonitoringView == MonitoringViewType.Static
                                     || this.m_BusMonitoringControlView.MonitoringView == MonitoringViewType.FloatingNormal)
                             {
                                 // Rows of a collapsed node were never added to the visible count,
