@@ -1,5 +1,7 @@
 // Stand-in for the DAQ device that delivers frames to the control: one received frame, with its
 // fields packed the way MonitorData (TreeItem.cs) reads them.
+using System;
+using System.Globalization;
 using torneTec.BusNavigator.Automation;
 
 namespace torneTec.BusNavigator.Internal
@@ -61,6 +63,38 @@ namespace torneTec.BusNavigator.Internal
             msg.LINEventID = eventId;
             msg.LINEventSubID = eventSubId;
             return msg;
+        }
+
+        /// <summary>
+        /// A frame from a line of the control's log format (Time, DeltaTime, ControllerID, MsgID,
+        /// Dir, DataLen, Data, Type, DatabaseID, and for LIN checksum and status, or event ID and
+        /// sub ID for message ID 255); null for a line that is no frame.
+        /// </summary>
+        public static DAQMonitoringMsg Parse(string line)
+        {
+            string[] items = line.Trim().Split(',');
+            if (items.Length != 9 && items.Length != 11)
+            {
+                return null;
+            }
+            try
+            {
+                double time = double.Parse(items[0], CultureInfo.InvariantCulture);
+                double deltaTime = double.Parse(items[1], CultureInfo.InvariantCulture);
+                uint uniqueId = uint.Parse(items[2]), id = uint.Parse(items[3]), direction = uint.Parse(items[4]);
+                string[] hex = items[6].Length == 0 ? new string[0] : items[6].Split('-', ' ');
+                byte[] data = Array.ConvertAll(hex, h => byte.Parse(h, NumberStyles.HexNumber));
+                if (items.Length == 9)
+                {
+                    return CAN(time, deltaTime, uniqueId, id, (Direction)direction, items[7] == "E", data);
+                }
+                uint a = uint.Parse(items[9]), b = uint.Parse(items[10]);
+                return id == 255 ? LINEvent(time, deltaTime, uniqueId, a, b) : LIN(time, deltaTime, uniqueId, id, data, a, b);
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException)
+            {
+                return null;
+            }
         }
 
         private static DAQMonitoringMsg Frame(ProtocolType busType, double time, double deltaTime, uint uniqueId, uint id, byte[] data)
