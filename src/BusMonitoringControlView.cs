@@ -1742,13 +1742,13 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         }
 
         /// <summary>
-        /// FloatingNormal and Invalid always sort at node level. The hierarchical views sort nodes
+        /// FloatingNormal and Static always sort at node level. The hierarchical views sort nodes
         /// only by the column they are grouped on (Time or ID), and otherwise sort the child rows.
         /// </summary>
         private bool IsNodeLevelSort( ColumnName columnToSort )
         {
             if ( ( MonitoringViewType.FloatingNormal == MonitoringView )
-               || ( MonitoringViewType.Invalid == MonitoringView ) )
+               || ( MonitoringViewType.Static == MonitoringView ) )
             {
                 return true;
             }

@@ -2,9 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using torneTec.BusNavigator.BusConfigurationDocument;
 using torneTec.BusNavigator.Automation;
 using torneTec.BusNavigator.BusMonitoringControl;
+using Message = torneTec.BusNavigator.Automation.Message;
+using TreeNode = torneTec.BusNavigator.BusMonitoringControl.TreeNode;
 using torneTec.BusNavigator.Internal;
 using Xunit;
 
@@ -16,7 +22,7 @@ namespace BusMonitoringControl.Tests
     /// the control joined to the monitor as the host joins it.</summary>
     internal sealed class Host : IDisposable
     {
-        public const uint CtrlA = 1, CtrlB = 2;
+        public const uint CtrlA = 1, CtrlB = 2, CtrlLin = 3;
 
         public readonly Hardware Hardware = new Hardware("CAN hardware", BusType.CAN);
         public readonly MonitorNode Monitor;
@@ -32,8 +38,12 @@ namespace BusMonitoringControl.Tests
             a.Messages.Add(new Message(0x200, "BrakeData"));
             CommunicationMatrix b = new CommunicationMatrix((int)CtrlB, 12);
             b.Messages.Add(new Message(0x300, "BodyData"));
+            CommunicationMatrix lin = new CommunicationMatrix((int)CtrlLin, 13);
+            lin.Messages.Add(new LINMessage(0x21, "DoorStatus", FrameType.Unconditional)
+                .Add(new LINSignal { Name = "Window", Unit = "%", SignalStartBit = 8, Length = 8 }));
             Hardware.AddController("Ctrl A", a);
             Hardware.AddController("Ctrl B", b);
+            Hardware.AddController("LIN", lin);
             Monitor = new MonitorNode("Monitor", monitorParent ?? Hardware, ProtocolType.CAN);
 
             Control = new torneTec.BusNavigator.BusMonitoringControl.BusMonitoringControl();
@@ -58,13 +68,62 @@ namespace BusMonitoringControl.Tests
         }
 
         /// <summary>Draws the rows as a paint does, which fills the cells.</summary>
-        public void Draw()
+        public Bitmap Draw()
         {
-            using (Bitmap bitmap = new Bitmap(View.Width, View.Height))
+            Bitmap bitmap = new Bitmap(View.Width, View.Height);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 View.DrawRows(graphics);
             }
+            return bitmap;
+        }
+
+        /// <summary>Clicks the context menu item at that path, as a user does.</summary>
+        public void Menu(params string[] path)
+        {
+            ToolStripItemCollection items = View.ContextMenuStrip.Items;
+            ToolStripMenuItem item = null;
+            foreach (string text in path)
+            {
+                item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
+                items = item.DropDownItems;
+            }
+            item.PerformClick();
+        }
+
+        /// <summary>Presses and releases the left button at a point of the view.</summary>
+        public void Click(int x, int y, int releaseX = -1)
+        {
+            Mouse("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Mouse("OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, releaseX < 0 ? x : releaseX, y, 0));
+            Mouse("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, releaseX < 0 ? x : releaseX, y, 0));
+        }
+
+        /// <summary>Clicks the plus/minus glyph of the row at that index from the top.</summary>
+        public void Toggle(int row)
+        {
+            Click(9, 22 + row * 18 + 5);
+        }
+
+        public void Mouse(string handler, MouseEventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View, new object[] { e });
+        }
+
+        /// <summary>True when the rows of that band hold text of about that colour.</summary>
+        public static bool HasTextColour(Bitmap bitmap, int row, Func<Color, bool> colour)
+        {
+            for (int y = 22 + row * 18; y < 22 + (row + 1) * 18; y++)
+            {
+                for (int x = 0; x < bitmap.Width; x++)
+                {
+                    if (colour(bitmap.GetPixel(x, y)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         public static void WaitFor(Func<bool> condition)
