@@ -76,7 +76,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 {
                     object tempParent = this.Parent;
                     while(!(tempParent is IBnHardware))
-                        tempParent = this.Parent;
+                        tempParent = ((dynamic)tempParent).Parent;
                     bustype =(tempParent as IBnHardware).BusType;
                 }                   
                 return bustype;

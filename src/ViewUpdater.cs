@@ -196,6 +196,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
                         AddItem(monitorData);
                         this.m_hostMonitoringOptionManager.Add(monitorData);
+                        constructJ1939TPMessage(monitorData);
                     }
                 }
 

@@ -36,6 +36,8 @@ namespace BusMonitoringControl.Tests
                 .Add(new CANSignal { Name = "Speed", Unit = "km/h", SignalStartBit = 0, Length = 16, Factor = 0.5, DataType = 2 })
                 .Add(new CANSignal { Name = "Temp", Unit = "C", SignalStartBit = 16, Length = 8, Offset = -40, DataType = 2 }));
             a.Messages.Add(new Message(0x200, "BrakeData"));
+            a.Messages.Add(new Message(0xFEE3, "EngineConfiguration")
+                .Add(new CANSignal { Name = "RefTorque", Unit = "Nm", SignalStartBit = 120, Length = 16, DataType = 2 }));
             CommunicationMatrix b = new CommunicationMatrix((int)CtrlB, 12);
             b.Messages.Add(new Message(0x300, "BodyData"));
             CommunicationMatrix lin = new CommunicationMatrix((int)CtrlLin, 13);
