@@ -64,6 +64,50 @@ namespace BusMonitoringControl.Tests
             Control.GetMonitoringClient().OnNewMessages(new List<IBnDAQMonitoringMsg>(frames));
         }
 
+        /// <summary>Loads a log file as the Load... menu item does, and waits until the view has
+        /// seen the load end.</summary>
+        public void Load(string path)
+        {
+            BusMonitoringControlModel model = View.BusMonitoringControlModel;
+            using (ManualResetEvent stopped = new ManualResetEvent(false))
+            {
+                EventHandler handler = (sender, e) => { if (!model.IsStarted) stopped.Set(); };
+                model.MonitoringStateChangedEvent += handler;
+                model.LoadLogFile(path);
+                Assert.True(stopped.WaitOne(5000), "the load ends");
+                model.MonitoringStateChangedEvent -= handler;
+            }
+        }
+
+        /// <summary>What the error handler reports while the action runs.</summary>
+        public static string Errors(Action action)
+        {
+            System.IO.TextWriter error = Console.Error;
+            System.IO.StringWriter writer = new System.IO.StringWriter();
+            Console.SetError(writer);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return writer.ToString();
+        }
+
+        /// <summary>A log file section: its header, with the byte count of the section, the
+        /// column header and the lines.</summary>
+        public static string Section(params string[] lines)
+        {
+            string body = "\n" + BusLoggerHeader + "\n" + string.Concat(lines.Select(l => l + "\n"));
+            string header = "Bus,CAN,NumMessages,0x{0:x16},NumChars,0x{1:x16},Time,12:00:00,Date,13-Dec-26";
+            int size = string.Format(header, 0, 0).Length + body.Length;
+            return string.Format(header, lines.Length, size) + body;
+        }
+
+        public const string BusLoggerHeader = "Time,DeltaTime,ControllerID,MsgID,Dir,DataLen,Data,Type,DatabaseID";
+
         public static DAQMonitoringMsg Can(double time, uint ctrl, uint id, Direction dir, params byte[] data)
         {
             return DAQMonitoringMsg.CAN(time, 0.001, ctrl, id, dir, false, data);
