@@ -68,13 +68,20 @@ namespace BusMonitoringControl.Tests
         /// seen the load end.</summary>
         public void Load(string path)
         {
-            BusMonitoringControlModel model = View.BusMonitoringControlModel;
+            RunUntilStopped(() => View.BusMonitoringControlModel.LoadLogFile(path));
+        }
+
+        /// <summary>Runs the action and waits until the control's view or logger has handled the
+        /// end of the run that it starts.</summary>
+        public void RunUntilStopped(Action action)
+        {
+            BusMonitoringControlModel model = (BusMonitoringControlModel)Control.GetMonitoringClient();
             using (ManualResetEvent stopped = new ManualResetEvent(false))
             {
                 EventHandler handler = (sender, e) => { if (!model.IsStarted) stopped.Set(); };
                 model.MonitoringStateChangedEvent += handler;
-                model.LoadLogFile(path);
-                Assert.True(stopped.WaitOne(5000), "the load ends");
+                action();
+                Assert.True(stopped.WaitOne(5000), "the run ends");
                 model.MonitoringStateChangedEvent -= handler;
             }
         }

@@ -77,8 +77,7 @@ namespace BusMonitoringControl.Tests
         {
             m_Logging.ContinousLogging = false;
             m_Logging.Duration = 0.2;
-            m_Logging.IsLoggingRunning = true;
-            Host.WaitFor(() => !m_Logging.IsLoggingRunning);
+            m_Host.RunUntilStopped(() => m_Logging.IsLoggingRunning = true);
             // The section was closed: its character count is patched in.
             string[] header = File.ReadAllLines(m_Path)[0].Split(',');
             Assert.Equal("0x0000000000000000", header[3]);
