@@ -93,7 +93,7 @@ namespace torneTec.BusNavigator.Automation
         public FrameType LincfgFrameType { get; private set; }
     }
 
-    public class CANSignal : IBnCANPhysicalSignal
+    public abstract class PhysicalSignal : IBnPhysicalSignal
     {
         public string Name { get; set; }
         public string Unit { get; set; }
@@ -101,21 +101,19 @@ namespace torneTec.BusNavigator.Automation
         public int Length { get; set; }
         public double Offset { get; set; }
         public double Factor { get; set; } = 1;
+    }
+
+    public class LINSignal : PhysicalSignal, IBnLINPhysicalSignal
+    {
+    }
+
+    public class CANSignal : PhysicalSignal, IBnCANPhysicalSignal
+    {
         public int DataType { get; set; }
         public int ByteLayout { get; set; }
         public bool IsModeManager { get; set; }
         public int Type { get; set; }
         public int ModeIndex { get; set; }
-    }
-
-    public class LINSignal : IBnLINPhysicalSignal
-    {
-        public string Name { get; set; }
-        public string Unit { get; set; }
-        public int SignalStartBit { get; set; }
-        public int Length { get; set; }
-        public double Offset { get; set; }
-        public double Factor { get; set; } = 1;
     }
 
     public class MonitoringFilter : HostObject, IBnMonitoringFilter

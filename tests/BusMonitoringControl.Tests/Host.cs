@@ -120,6 +120,11 @@ namespace BusMonitoringControl.Tests
             return DAQMonitoringMsg.CAN(time, 0.001, ctrl, id, dir, false, data);
         }
 
+        public string[] NodeTexts()
+        {
+            return View.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
         /// <summary>Draws the rows as a paint does, which fills the cells.</summary>
         public Bitmap Draw()
         {

@@ -75,6 +75,7 @@ namespace BusMonitoringControl.Tests
                 host.Control.SetMonitoredObject(host.Monitor);
                 host.Load(m_Path);
                 Assert.Equal(new[] { "0x100_Ctrl_1_Dir_Rx" }, Keys(host));
+                Assert.DoesNotContain(host.View.Columns.Cast<STColumn>(), c => c.Text == "Controller");
 
                 // None of the records belongs to the monitored controller.
                 File.WriteAllText(m_Path, Host.Section("000.4000,000.1000,2,256,0,1,11,S,12"), Encoding.UTF8);
@@ -90,8 +91,9 @@ namespace BusMonitoringControl.Tests
                 host.Start();
                 host.Send(Host.Can(1.25, Host.CtrlA, 0x100, Direction.Rx, 0x10, 0x00, 0x50),
                           DAQMonitoringMsg.CAN(1.5, 0.25, Host.CtrlB, 0x18FEF100, Direction.Tx, true, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }),
-                          DAQMonitoringMsg.LIN(1.75, 0.25, Host.CtrlLin, 0x21, new byte[] { 0, 60 }, 90, 0x30));
-                Host.WaitFor(() => host.View.Nodes.Count == 3);
+                          DAQMonitoringMsg.LIN(1.75, 0.25, Host.CtrlLin, 0x21, new byte[] { 0, 60 }, 90, 0x30),
+                          DAQMonitoringMsg.LINEvent(2.0, 0.25, Host.CtrlLin, 2, 4));
+                Host.WaitFor(() => host.View.Nodes.Count == 4);
                 host.Monitor.IsMonitoring = false;
                 host.Draw().Dispose();
                 Func<string[][]> rows = () => host.View.Nodes.Cast<TreeNode>()

@@ -15,11 +15,6 @@ namespace BusMonitoringControl.Tests
             return ids.Select((id, i) => (IBnDAQMonitoringMsg)Host.Can(time + i, Host.CtrlA, id, Direction.Rx, 1)).ToArray();
         }
 
-        private static string[] Keys(Host host)
-        {
-            return host.View.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
-        }
-
         [Fact]
         public void SizeModeKeepsTheNewestFramesInTheStaticAndTheHierarchicalLayout()
         {
@@ -33,7 +28,7 @@ namespace BusMonitoringControl.Tests
                 host.Toggle(0);
                 host.Send(Frames(2, 0x200, 0x300, 0x400, 0x500));
                 Host.WaitFor(() => host.View.Nodes.Find("0x500_Ctrl_1_Dir_Rx") != null);
-                Assert.Equal(new[] { "0x300", "0x400", "0x500" }, Keys(host));
+                Assert.Equal(new[] { "0x300", "0x400", "0x500" }, host.NodeTexts());
 
                 host.Menu("Floating", "Hierarchical", "By message ID");
                 host.Send(Frames(6, 0x500, 0x500));
@@ -54,7 +49,7 @@ namespace BusMonitoringControl.Tests
                 Host.WaitFor(() => !host.Monitor.IsMonitoring);
                 host.Send(Frames(6, 0x600));
                 Thread.Sleep(200);
-                Assert.Equal(new[] { "0x100", "0x200", "0x300" }, Keys(host));
+                Assert.Equal(new[] { "0x100", "0x200", "0x300" }, host.NodeTexts());
             }
         }
 
@@ -70,7 +65,7 @@ namespace BusMonitoringControl.Tests
                 Thread.Sleep(600);
                 host.Send(Frames(3, 0x300, 0x400, 0x500));
                 Host.WaitFor(() => host.View.Nodes.Find("0x500_Ctrl_1_Dir_Rx") != null);
-                Assert.Equal(new[] { "0x400", "0x500" }, Keys(host));
+                Assert.Equal(new[] { "0x400", "0x500" }, host.NodeTexts());
             }
         }
     }

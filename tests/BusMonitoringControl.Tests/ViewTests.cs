@@ -12,11 +12,6 @@ namespace BusMonitoringControl.Tests
 {
     public class ViewTests
     {
-        private static string[] Keys(Host host)
-        {
-            return host.View.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
-        }
-
         [Fact]
         public void ContextMenuSwitchesLayoutsAndRebuildsTheNodesFromTheRing()
         {
@@ -32,11 +27,11 @@ namespace BusMonitoringControl.Tests
                 Assert.Equal(3, host.View.Nodes.Count);
 
                 host.Menu("Floating", "Hierarchical", "By message ID");
-                Assert.Equal(new[] { "0x100", "0x200" }, Keys(host));
+                Assert.Equal(new[] { "0x100", "0x200" }, host.NodeTexts());
                 Assert.Equal(2, host.View.Nodes.Find("0x100").TreeRows.Count);
 
                 host.Menu("Floating", "Hierarchical", "By time");
-                Assert.Equal(new[] { "001.0000", "002.0000" }, Keys(host));
+                Assert.Equal(new[] { "001.0000", "002.0000" }, host.NodeTexts());
                 Assert.Equal(2, host.View.Nodes.Find("001.0000").TreeRows.Count);
                 Assert.Equal("Time", host.View.Columns[0].Text);
                 Assert.Equal("ID", host.View.Columns[2].Text);
@@ -44,8 +39,19 @@ namespace BusMonitoringControl.Tests
                 host.Draw().Dispose();
                 Assert.Equal("0x200", host.View.Nodes[0].TreeRows[1].Cells[1].Text);
 
+                // Grouped by message ID, the ID header sorts the nodes and the Time header the rows of each.
+                host.Menu("Floating", "Hierarchical", "By message ID");
+                host.Click(20, 10);
+                Assert.Equal(new[] { "0x100", "0x200" }, host.NodeTexts());
+                host.Click(20, 10);
+                Assert.Equal(new[] { "0x200", "0x100" }, host.NodeTexts());
+                host.Click(170, 10);
+                host.Click(170, 10);
+                Assert.Equal(new[] { "0x200", "0x100" }, host.NodeTexts());
+                Assert.Equal(new[] { 2.0, 1.0 }, host.View.Nodes[1].TreeRows.Cast<TreeRow>().Select(r => r.MonitorData.Time));
+
                 host.Menu("Static");
-                Assert.Equal(new[] { "0x100", "0x200" }, Keys(host));
+                Assert.Equal(new[] { "0x100", "0x200" }, host.NodeTexts());
                 Assert.Equal("ID", host.View.Columns[0].Text);
             }
         }
@@ -96,10 +102,10 @@ namespace BusMonitoringControl.Tests
                 Host.WaitFor(() => host.View.Nodes.Count == 8);
 
                 host.Click(20, 10);
-                Assert.Equal(new[] { "0x100", "0x200", "0x300", "0x400", "0x500", "0x600", "0x700", "0x800" }, Keys(host));
+                Assert.Equal(new[] { "0x100", "0x200", "0x300", "0x400", "0x500", "0x600", "0x700", "0x800" }, host.NodeTexts());
                 int[] ascending = ArrowPixels(host);
                 host.Click(20, 10);
-                Assert.Equal("0x800", Keys(host)[0]);
+                Assert.Equal("0x800", host.NodeTexts()[0]);
                 int[] descending = ArrowPixels(host);
                 Assert.True(ascending[0] < ascending[1] && descending[0] > descending[1], "the arrow points up, then down");
 
