@@ -1,6 +1,7 @@
 // Stand-in for the DAQ device that delivers frames to the control: one received frame, with its
 // fields packed the way MonitorData (TreeItem.cs) reads them.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using torneTec.BusNavigator.Automation;
 
@@ -43,7 +44,7 @@ namespace torneTec.BusNavigator.Internal
             msg.Service = (checksum & 0xFF) << 8;
             msg.TypeOfFrame = ContentType.Frame;
             msg.ErrorInFrame = (status & 0xF) != 0;
-            var flags = new System.Collections.Generic.List<FrameStatus>();
+            List<FrameStatus> flags = new List<FrameStatus>();
             for (int bit = 0; bit < 6; bit++)
             {
                 if (((status >> bit) & 1) != 0)
