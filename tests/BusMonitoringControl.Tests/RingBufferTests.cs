@@ -4,7 +4,6 @@ using torneTec.BusNavigator.Automation;
 using torneTec.BusNavigator.BusMonitoringControl;
 using torneTec.BusNavigator.Internal;
 using Xunit;
-using TreeNode = torneTec.BusNavigator.BusMonitoringControl.TreeNode;
 
 namespace BusMonitoringControl.Tests
 {
