@@ -66,7 +66,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// <summary>
         /// Specifies weather the master header should contain the entries of the CAN or LIN
         /// </summary>
-        private static BusType busType = BusType.CAN;
+        private BusType busType = BusType.CAN;
 
         #endregion
 
@@ -83,8 +83,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
             m_loggerConfiguration = m_Model.MonitoringConfigurationProvider as IBnLogging;
 
-            // busType is static, so the most recently constructed logger decides the bus name for
-            // every instance's live header.
             busType = (m_loggerConfiguration.ProtocolType == ProtocolType.LIN) ? BusType.LIN : BusType.CAN;
         }
 
@@ -138,9 +136,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                             // length; otherwise it is 0.
                             this.m_StreamStartPosition = m_logFileWriter.BaseStream.Seek(0, SeekOrigin.End);
                             StringBuilder sb = new StringBuilder();
-                            // BusType.CAN is ignored here because calledFromMonitor is false; the
-                            // static busType taken from the configuration decides the name.
-                            ConstructSectionHeader(sb, false, BusType.CAN);
+                            // The busType taken from this logger's configuration decides the name.
+                            ConstructSectionHeader(sb, false, busType);
                             m_logFileWriter.WriteLine(sb.ToString());
                             m_logFileWriter.WriteLine(LogFileHeader);
 
@@ -229,7 +226,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// </summary>
         /// <param name="sb">stringbuilder object</param>
         /// <param name="calledFromMonitor">true if this method is called by SaveMonitorData method</param>
-        /// <param name="monitorDataBusType">monitorData busType. relevant only when called by SaveMonitorData.</param>
+        /// <param name="monitorDataBusType">monitorData busType, or the logger's busType when not called by SaveMonitorData.</param>
         private static void ConstructSectionHeader(StringBuilder sb, Boolean calledFromMonitor, BusType monitorDataBusType)
         {
             // Clears the builder so it always holds exactly one header line.
@@ -238,11 +235,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
             if (!calledFromMonitor)
             {
-                if (busType == BusType.CAN)
+                if (monitorDataBusType == BusType.CAN)
                 {
                     sb.Append("CAN" + LoggerMonitorData.STR_FILE_COLUMN_SEPERATOR);
                 }
-                else if (busType == BusType.LIN)
+                else if (monitorDataBusType == BusType.LIN)
                 {
                     sb.Append("LIN" + LoggerMonitorData.STR_FILE_COLUMN_SEPERATOR);
                 }
@@ -279,6 +276,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             lock (this)
             {
+                m_Model.MoniterItemAddedEvent -= new MoniterItemAddedEventHandler(OnMoniterItemAddedEvent);
                 try
                 {
                     if (m_logFileWriter != null)
@@ -387,6 +385,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     }
 
                 }
+                else
+                {
+                    ErrorHandler.ShowError(Convert.ToInt32(CommonError.SaveFileError),
+                                            DialogFormat.DialogNonBlocking);
+                }
             }
             catch (Exception ex)
             {
@@ -420,6 +423,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// </summary>
         public void Dispose()
         {
+            m_Model.MonitoringStateChangedEvent -= new EventHandler(OnLoggerStateChangedEvent);
             CloseLogger();
         }
 

@@ -74,12 +74,19 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             m_BusMonitoringControlModel.MonitoringConfigurationProvider = monitoringProviderObject;
 
             // A logging provider needs no visible tree: the view is removed and disposed and a
-            // BusLogger takes over the model.
+            // BusLogger takes over the model, in place of any earlier one.
             if (m_BusMonitoringControlModel.MonitoringConfigurationProvider is Automation.Internal.IBnLogging)
             {
-                this.Controls.Remove(m_BusMonitoringControlView);
-                m_BusMonitoringControlView.Dispose();
-                m_BusMonitoringControlView = null;
+                if (m_BusMonitoringControlView != null)
+                {
+                    this.Controls.Remove(m_BusMonitoringControlView);
+                    m_BusMonitoringControlView.Dispose();
+                    m_BusMonitoringControlView = null;
+                }
+                if (m_BusLogger != null)
+                {
+                    m_BusLogger.Dispose();
+                }
                 m_BusLogger = new BusLogger(m_BusMonitoringControlModel);
             }
         }

@@ -155,12 +155,13 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 if (m_MonitoringConfigurationProvider != value)
                 {
+                    // Handlers on any previous provider are removed, so only the current
+                    // provider drives this model.
+                    UnregisterEvents();
                     m_MonitoringConfigurationProvider = value;
 
                     m_IsFilteredMonitoring = ConfigurationHelper.IsFilteredMonitoring(m_MonitoringConfigurationProvider);
                     
-                    // Handlers on any previous provider are not removed here, so only the current
-                    // provider is detached in Dispose.
                     RegisterEvents();
 
                     // Notify Filter type changed
@@ -332,13 +333,14 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 ErrorHandler.SetStackTraceMessage("Failed to load log file." + ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
-            // If cancel is triggered, do not set IsStarted to false as it might have restarted.
-            if (!CancelLogFileLoading) { IsStarted = false; }
-
             // Reached even after an exception; if the exception came before the loader was created
-            // this dereferences null.
+            // this dereferences null. It runs before IsStarted is cleared, which lets a new load
+            // start with its own loader.
             m_LogFileLoader.Dispose();
             m_LogFileLoader = null;
+
+            // If cancel is triggered, do not set IsStarted to false as it might have restarted.
+            if (!CancelLogFileLoading) { IsStarted = false; }
         }
 
         /// <summary>
@@ -417,8 +419,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             try
             {
                 // Runs until IsStarted is set false, which sets m_StopMonitoring and releases the
-                // wait.
-                while (!m_StopMonitoring)
+                // wait, or until a restart has handed the work to a new thread.
+                while (!m_StopMonitoring && m_persistentThread == Thread.CurrentThread)
                 {
                     // Get next monitoring message
                     List<IBnDAQMonitoringMsg> monitoringMsgDAQList = NextMessage;
@@ -456,9 +458,9 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                                 RaiseMoniterItemAddedEvent(monitorData);
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                       
+                            ErrorHandler.SetStackTraceMessage(ex.Message + Environment.NewLine + ex.StackTrace);
                         }
                     }
                 }

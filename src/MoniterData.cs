@@ -354,6 +354,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 m_TimeKeeper = null;
                 if (m_MonitoringOptions == null)
                 {
+                    m_IsRunning = false;
                     throw new Exception("Can not started since host monitoring information not available");                    
                 }                      
                 if (maintainBuffer)

@@ -104,6 +104,10 @@ namespace BusMonitoringControl.Tests
                 host.Load(m_Path);
                 host.Draw().Dispose();
                 Assert.Equal(shown, rows());
+
+                new FileInfo(m_Path).IsReadOnly = true;
+                Assert.Contains("error 1002", Host.Errors(() => BusLogger.SaveMonitorData(m_Path, new[] { host.View.Nodes[0].MonitorData })));
+                new FileInfo(m_Path).IsReadOnly = false;
             }
         }
     }

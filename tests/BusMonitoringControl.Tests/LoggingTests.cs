@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using torneTec.BusNavigator.Automation;
 using torneTec.BusNavigator.BusMonitoringControl;
@@ -28,16 +29,16 @@ namespace BusMonitoringControl.Tests
         }
 
         /// <summary>Logs one run of these frames, waiting until the control has handled them.</summary>
-        private void Log(params uint[] ids)
+        private void Log(LoggingNode logging, params uint[] ids)
         {
             BusMonitoringControlModel model = (BusMonitoringControlModel)m_Host.Control.GetMonitoringClient();
-            m_Logging.IsLoggingRunning = true;
+            logging.IsLoggingRunning = true;
             m_Handled = 0;
             model.MoniterItemAddedEvent += OnHandled;
             m_Host.Send(ids.Select(id => (torneTec.BusNavigator.Internal.IBnDAQMonitoringMsg)Host.Can(1.0, Host.CtrlA, id, Direction.Rx, 0x10, 0x00, 0x50)).ToArray());
             Host.WaitFor(() => m_Handled == ids.Length);
             model.MoniterItemAddedEvent -= OnHandled;
-            m_Logging.IsLoggingRunning = false;
+            logging.IsLoggingRunning = false;
         }
 
         private void OnHandled(object sender, MoniterItemAddedEventArgs args)
@@ -48,7 +49,7 @@ namespace BusMonitoringControl.Tests
         [Fact]
         public void ANewFileHoldsTheHeadersTheFramesAndTheirCounts()
         {
-            Log(0x100, 0x200);
+            Log(m_Logging, 0x100, 0x200);
 
             string[] lines = File.ReadAllLines(m_Path);
             Assert.Equal(new[] { Host.BusLoggerHeader, "001.0000,000.0010,1,256,0,3,10-00-50,S,11", "001.0000,000.0010,1,512,0,3,10-00-50,S,11" }, lines.Skip(1));
@@ -58,11 +59,41 @@ namespace BusMonitoringControl.Tests
         }
 
         [Fact]
+        public void AStateChangeWhileRunningOpensANewSectionThatLogsEachFrameOnce()
+        {
+            m_Logging.IsLoggingRunning = true;
+            typeof(BusMonitoringControlModel).GetMethod("RaiseMonitoringStateChangedEvent", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(m_Host.Control.GetMonitoringClient(), null);
+            Log(m_Logging, 0x100);
+
+            string[] lines = File.ReadAllLines(m_Path);
+            Assert.Equal(new[] { Host.BusLoggerHeader, "001.0000,000.0010,1,256,0,3,10-00-50,S,11" }, lines.Skip(1));
+            Assert.Equal("0x0000000000000001", lines[0].Split(',')[3]);
+        }
+
+        [Fact]
+        public void ASecondLoggingNodeTakesOverFromTheFirst()
+        {
+            string path = m_Path + ".2.csv";
+            LoggingNode second = new LoggingNode("Second", m_Host.Hardware, ProtocolType.CAN, path);
+            m_Host.Control.SetMonitoredObject(second);
+
+            m_Logging.IsLoggingRunning = true;
+            Assert.False(((BusMonitoringControlModel)m_Host.Control.GetMonitoringClient()).IsStarted);
+            m_Logging.IsLoggingRunning = false;
+            Log(second, 0x100);
+
+            Assert.Equal(new[] { Host.BusLoggerHeader, "001.0000,000.0010,1,256,0,3,10-00-50,S,11" }, File.ReadAllLines(path).Skip(1));
+            Assert.False(File.Exists(m_Path));
+            File.Delete(path);
+        }
+
+        [Fact]
         public void AnAppendedSecondSectionIsTheOneThatLoads()
         {
             m_Logging.OverwriteEnabled = false;
-            Log(0x100, 0x200);
-            Log(0x300);
+            Log(m_Logging, 0x100, 0x200);
+            Log(m_Logging, 0x300);
 
             using (LogFileLoader loader = new LogFileLoader())
             {
