@@ -107,10 +107,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             set
             {
-                // Events are registered for the new model only. Assigning the same model again
-                // does not subscribe twice.
+                // Events move from any earlier model to the new one. Assigning the same model
+                // again does not subscribe twice.
                 if (value != this.m_Model)
                 {
+                    this.UnRegisterEvents();
                     this.m_Model = value;
                     this.RegisterEvents();
                 }
@@ -422,6 +423,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     }
                     catch
                     {
+                        ErrorHandler.ShowError(Convert.ToInt32(CommonError.SaveFileError),
+                            DialogFormat.DialogNonBlocking);
                     }
                     this.Cursor = cursor ;
                 }
@@ -792,8 +795,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         //process KeyDown messages
         public override bool PreProcessMessage(ref Message msg)
         {
-            // Return is swallowed. Navigation keys move the vertical scroll by rows. Other keys go
-            // to the base class. Any other message is reported as handled.
+            // Return is swallowed. Navigation keys move the vertical scroll by rows. Other keys and
+            // any other message go to the base class.
             if ( msg.Msg == WM_KEYDOWN )
             {
                 Keys key = (Keys)(int)msg.WParam;
@@ -852,10 +855,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     vPanelScrollBar.Value = newScroll;
 					Invalidate();
 				}
+                return true;
             }
 
             
-            return true;
+            return base.PreProcessMessage(ref msg);
         }   
 
         private void InterpretCoords( int nScreenX, int nScreenY, out ListRegion listRegion, 
@@ -1385,6 +1389,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             end = new Point( start.X + 15, start.Y );
 
             graphicsRow.DrawLine( pen, start, end );
+            pen.Dispose();
+            hatchbrush.Dispose();
 
             int nSubItemLeft = -hPanelScrollBar.Value;
             // The subitem for column i+1 is read from Cells[i]. The first column holds the tree
@@ -1489,6 +1495,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             graphicsCell.DrawString( strCellText, textFont, brush, rectCell.X + CellPaddingSize * 2, rectCell.Y + CellPaddingSize * 2, strFormat );
             brush.Dispose();
+            strFormat.Dispose();
 
 			return size.Width;
 
@@ -1588,7 +1595,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     if ( TotalRowHeight > RowsInnerClientRect.Height )
                     {
                         vPanelScrollBar.InternalVisible = true;
-                        hPanelScrollBar.Value = 0;
+                        vPanelScrollBar.Value = 0;
                         bRetry = true;
                     }
                 }
@@ -1661,7 +1668,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     column.Width = nWidth;
 
                     Invalidate();
-                    base.OnMove ( e );//notify base class
+                    base.OnMouseMove ( e );//notify base class
                     return;
                 }
             }
@@ -1669,7 +1676,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
             	ErrorHandler.SetStackTraceMessage ("Error....." + ex.Message + System.Environment.NewLine + ex.StackTrace );
             }
-            base.OnMove( e );//notify base class
+            base.OnMouseMove( e );//notify base class
         }
 
         protected override void OnMouseDown( MouseEventArgs e )

@@ -430,7 +430,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// <returns></returns>
         public System.Drawing.Rectangle ToRectangle()
         {
-            return new System.Drawing.Rectangle(Left, Top, Right, Bottom - 1);
+            return System.Drawing.Rectangle.FromLTRB(Left, Top, Right, Bottom);
         }
         #endregion
     }

@@ -49,8 +49,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     }
             }
 
-            // AppendLine adds CRLF, so trimming '\n' alone leaves a trailing '\r'.
-            return result.ToString().Trim('\n');
+            // AppendLine adds the line terminator, which is trimmed with both of its characters.
+            return result.ToString().Trim('\r', '\n');
         }
 
         /// <summary>

@@ -618,8 +618,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             StringBuilder builder = new StringBuilder();
             // Columns are Time, DeltaTime, CANUniqueID, ID, direction, DLC, data, S/E and
-            // DatabaseID, with LIN extras after them. Any exception is swallowed and the columns
-            // built so far are returned.
+            // DatabaseID, with LIN extras after them. Any exception goes to the caller, so no
+            // truncated line is written as if valid.
             try
             {
                 
@@ -654,6 +654,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             catch (Exception)
             {
+                throw;
             }
             return builder.ToString();
         }

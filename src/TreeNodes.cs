@@ -61,7 +61,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // list.
                 if (itemToRemove.Key != null)
                 {
-                    if (m_InternalLookup.ContainsKey(itemToRemove.Key))
+                    if (m_InternalLookup.ContainsKey(itemToRemove.Key) && m_InternalLookup[itemToRemove.Key] == itemToRemove)
                     {
                         m_InternalLookup.Remove(itemToRemove.Key);
                     }
@@ -74,7 +74,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         public int Add(TreeNode newNode)
         {
             int index = List.Add(newNode);
-            if (this.Parent.MonitoringView != MonitoringViewType.FloatingNormal)
+            // As in Remove, only a node whose key is set goes into the lookup.
+            if (this.Parent.MonitoringView != MonitoringViewType.FloatingNormal && newNode.Key != null)
             {
                 // A duplicate key replaces the lookup entry, but the older node stays in the list.
                 if (m_InternalLookup.ContainsKey(newNode.Key))

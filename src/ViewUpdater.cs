@@ -310,6 +310,10 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                                         removedTreeNode.TreeRows.RemoveAt(0);
 
                                         this.m_RowCount--;
+                                        if (removedTreeNode.IsExpanded)
+                                        {
+                                            this.m_VisibleRowCount -= 1;
+                                        }
                                     }
                                 }
 
@@ -978,11 +982,12 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         #region IDisposable Members
 
         /// <summary>
-        /// This unhooks the row-expanded handler. The StopMonitoringEvent subscription made in the
-        /// constructor is left in place.
+        /// This unhooks the row-expanded handler and the StopMonitoringEvent subscription made in
+        /// the constructor.
         /// </summary>
         public virtual void Dispose()
         {
+            this.m_hostMonitoringOptionManager.StopMonitoringEvent -= OnStopMonitoringEvent;
             if (this.m_BusMonitoringControlView != null)
             {
                 this.m_BusMonitoringControlView.RowExapnadedEvent -= new RowExapnadedEvent(this.OnRowExapnadedEvent);

@@ -108,6 +108,7 @@ namespace BusMonitoringControl.Tests
                 Assert.Equal("0x800", host.NodeTexts()[0]);
                 int[] descending = ArrowPixels(host);
                 Assert.True(ascending[0] < ascending[1] && descending[0] > descending[1], "the arrow points up, then down");
+                Assert.Equal(new Rectangle(10, 20, 30, 40), new RECT(new Rectangle(10, 20, 30, 40)).ToRectangle());
 
                 host.Click(75, 10, 120);
                 Assert.Equal(120, host.View.Columns[0].Width);
@@ -119,6 +120,8 @@ namespace BusMonitoringControl.Tests
                 host.View.PreProcessMessage(ref down);
                 host.Toggle(0);
                 Assert.True(host.View.Nodes[1].IsExpanded, "key");
+                System.Windows.Forms.Message typed = System.Windows.Forms.Message.Create(IntPtr.Zero, 0x102, (IntPtr)'a', IntPtr.Zero);
+                Assert.False(host.View.PreProcessMessage(ref typed), "a typed character is dispatched");
                 host.Mouse("OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
                 host.Toggle(0);
                 Assert.True(host.View.Nodes[1 + SystemInformation.MouseWheelScrollLines].IsExpanded, "wheel");
