@@ -96,8 +96,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
         }
 
-        private DateTime currentTime;
-
         #region IMonitoringClient Members Implementation
 
         /// <summary>
@@ -106,10 +104,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// </summary>
         public void OnNewMessages(object Messages)
         {
-            DateTime tempTime = DateTime.Now;
-            TimeSpan span = tempTime - currentTime;
-
-            currentTime = DateTime.Now; 
             List<IBnDAQMonitoringMsg> commonMessageList = Messages as List<IBnDAQMonitoringMsg>;
 
             if (commonMessageList != null)
@@ -270,9 +264,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 IsStarted = true;
 
-                string name = "Log File Loader Thread";
                 Thread thread = new Thread(new ParameterizedThreadStart(InternalLoadLogFile));
-                thread.Name = name;
+                thread.Name = "Log File Loader Thread";
 
                 thread.Start(logfilePath);
             }
@@ -300,11 +293,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
                     m_LogFileLoader = new LogFileLoader();
 
-                    DateTime startTime = DateTime.Now;
                     logResult = m_LogFileLoader.LoadLogFile(logfilePath, MonitoringConfigurationProvider);
-                    DateTime endTime = DateTime.Now;
-
-                    TimeSpan span = endTime - startTime;
 
                     // A cancelled load shows no error and delivers no data.
                     if (!CancelLogFileLoading)
@@ -479,10 +468,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// <param name="monitorDataList"></param>
         private void SendLoggerNotification(List<IMonitorData> monitorDataList)
         {
-            IMonitorData[] filteredMsgQueue = monitorDataList.ToArray();
-
             // Raise monitor item added event
-            RaiseMoniterItemAddedEvent(filteredMsgQueue);
+            RaiseMoniterItemAddedEvent(monitorDataList.ToArray());
         }
 
         /// <summary>
@@ -651,8 +638,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// <param name="e"></param>
         private void OnMonitoringStateChangedEvent(object sender, EventArgs e)
         {
-            currentTime = DateTime.Now;
-
             if (sender is IBnMonitor)
             {
                 // Cancle if logfile is currently loading

@@ -1465,8 +1465,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         public virtual void DrawSubItem( Graphics graphicsSubItem, Rectangle rectSubItem, TreeRow item, TreeCell subItem,
             int nColumn, Color foreColor )
         {
-    
-            Rectangle rect = new Rectangle ( rectSubItem.X, rectSubItem.Y, rectSubItem.Width, rectSubItem.Height );
             //Draw subitem text
             if (nColumn == DataColumnIndex)
 			{
@@ -1483,7 +1481,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             // The available width leaves padding on both sides. Longer text is truncated to fit,
             // and the untruncated width is returned.
             int width = rectCell.Width - CellPaddingSize * 2;
-            int height = rectCell.Height;
             SolidBrush brush = new System.Drawing.SolidBrush( textColor );
             StringFormat strFormat = new System.Drawing.StringFormat();
             strFormat.FormatFlags= StringFormatFlags.NoWrap;
@@ -1506,7 +1503,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             /* this code is only compatiable if all rows are the same height */
             int nItems;
             int i;
-            int nTopIndex = vPanelScrollBar.Value;
             int nYLocation = rect.Y;
             Pen pen = new Pen( Color.LightGray );
             pen.DashStyle = DashStyle.Solid;

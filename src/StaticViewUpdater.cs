@@ -31,10 +31,9 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             string nodeName, nodeKey;
 
-            UInt32 tempDecId = monitorData.ID;
             // Key and text begin as the hex ID, e.g. ID 291 gives "0x123"; the key then gets the
             // controller and direction appended.
-            nodeKey = nodeName = tempDecId.ToString("X", System.Globalization.CultureInfo.InvariantCulture).Insert(0, "0x");
+            nodeKey = nodeName = monitorData.ID.ToString("X", System.Globalization.CultureInfo.InvariantCulture).Insert(0, "0x");
 
             // Unique CAN single channel in the list
             nodeKey = nodeKey + "_Ctrl_" + monitorData.CANUniqueID.ToString() + "_Dir_" +

@@ -65,11 +65,9 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                         break;
 
                     case ColumnName.DeltaTime:
-                        {
-                            double deltatime1 = monitorData1.DeltaTime;
-                            ret = deltatime1.CompareTo(monitorData2.DeltaTime);
-                            break;
-                        }
+                        ret = monitorData1.DeltaTime.CompareTo(monitorData2.DeltaTime);
+                        break;
+
                     case ColumnName.Dir:
                         ret = monitorData1.MessageDirection.CompareTo(monitorData2.MessageDirection);
                         break;

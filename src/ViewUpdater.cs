@@ -272,9 +272,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 try
                 {
-                    DateTime start = DateTime.Now;
                     IMonitorData removedMonitorData = this.m_hostMonitoringOptionManager.Remove();
-                    TimeSpan span = DateTime.Now - start;
 
                     if (removedMonitorData.AssociatedView != null)
                     {
@@ -432,8 +430,6 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                             if (monitorData.BusType == torneTec.BusNavigator.Automation.BusType.CAN)
                             {
                                 IBnCANPhysicalSignal canSignal = (IBnCANPhysicalSignal)monitoredSignal;
-                                int dataType = canSignal.DataType;
-
                                 CANSignalDataType sigDataType = CANSignalDataType.Unknown;
                                 // Data type codes other than 1 to 3 stay Unknown.
                                 if (0 == canSignal.DataType)
