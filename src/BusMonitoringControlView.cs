@@ -683,10 +683,10 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     this.m_HostMonitoingOptionHandler.HostMonitoringOptions = this.m_Monitor.HostMonitoringOptions;
                     // The controller column is shown only when the monitor does not sit directly
                     // under a controller. A filter in between is looked through one level.
-                    enableCntrlView = !((otherPrvdr as Automation.Internal.IBnMonitor).Parent is Automation.Internal.IBnController);
-                    if ((otherPrvdr as Automation.Internal.IBnMonitor).Parent is Automation.Internal.IBnMonitoringFilter)
+                    enableCntrlView = !(this.m_Monitor.Parent is Automation.Internal.IBnController);
+                    if (this.m_Monitor.Parent is Automation.Internal.IBnMonitoringFilter)
                     {
-                        enableCntrlView = !(((otherPrvdr as Automation.Internal.IBnMonitor).Parent as Automation.Internal.IBnMonitoringFilter).Parent is Automation.Internal.IBnController);
+                        enableCntrlView = !((this.m_Monitor.Parent as Automation.Internal.IBnMonitoringFilter).Parent is Automation.Internal.IBnController);
                     }
                 }
             
@@ -887,7 +887,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 for ( nColumn=0; nColumn<Columns.Count; nColumn++ )
                 {
                     //Get column
-                    column = (STColumn)Columns[nColumn];
+                    column = Columns[nColumn];
                     //Calculate cell left border
                     nCellX = nScreenX - nTreeXOffset;
                     //Are we in cell area?
@@ -1688,7 +1688,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             if ( ListRegion.PlusMinus == listRegion )
             {
                 //change state to opened or closed
-                TreeNode item = (TreeNode)Nodes[nItem];
+                TreeNode item = Nodes[nItem];
                 if ( null != item)
                 {
                     item.IsExpanded= !item.IsExpanded;

@@ -146,8 +146,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                         if (m_MsgId == 255)
                         {
                             m_LINFrameType = Automation.ContentType.Event;
-                            m_LINChecksum = (uint)0;
-                            m_LINFrameStatus = (uint)0;
+                            m_LINChecksum = 0;
+                            m_LINFrameStatus = 0;
                             m_LINFrameError = false;
                             m_LINEventID = uint.Parse(items[9], NumberFormatInfo.InvariantInfo);
                             m_LINEventSubID = uint.Parse(items[10], NumberFormatInfo.InvariantInfo);
