@@ -674,11 +674,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 bool  enableCntrlView =  false;
 
-                IBnMonitoringConfigurationProvider otherPrvdr = m_Model.MonitoringConfigurationProvider;
+                IBnMonitoringConfigurationProvider provider = m_Model.MonitoringConfigurationProvider;
 
-                if (otherPrvdr is Automation.Internal.IBnMonitor)
+                if (provider is Automation.Internal.IBnMonitor)
                 {
-                    this.m_Monitor = otherPrvdr as Automation.Internal.IBnMonitor;
+                    this.m_Monitor = provider as Automation.Internal.IBnMonitor;
                     // set the options for start/stop monitoring
                     this.m_HostMonitoingOptionHandler.HostMonitoringOptions = this.m_Monitor.HostMonitoringOptions;
                     // The controller column is shown only when the monitor does not sit directly
@@ -1218,12 +1218,12 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // The themed header is drawn through the GDI handle, which must be released before
                 // the Graphics object is used again.
                 IntPtr hdc = graphicsColumn.GetHdc();
-                RECT rect3, rect4;
+                RECT rect, clipRect;
 
-                rect3 = new RECT(rectColumn.X, rectColumn.Y, rectColumn.Right, rectColumn.Bottom);
-                rect4 = new RECT(rectColumn.X, rectColumn.Y, rectColumn.Right, rectColumn.Bottom);
+                rect = new RECT(rectColumn.X, rectColumn.Y, rectColumn.Right, rectColumn.Bottom);
+                clipRect = new RECT(rectColumn.X, rectColumn.Y, rectColumn.Right, rectColumn.Bottom);
 
-                ThemeRoutines.DrawThemeBackground(m_hTheme, hdc, 1, 1, ref rect3, ref rect4);
+                ThemeRoutines.DrawThemeBackground(m_hTheme, hdc, 1, 1, ref rect, ref clipRect);
                 graphicsColumn.ReleaseHdc(hdc);
             }
             else
@@ -1679,11 +1679,11 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             int nItem = 0;
             int nColumn = 0;
-            int nSubItem = 0;
+            int nCellX = 0;
             int nCellY = 0;
             ListRegion listRegion;
             ListState nState = ListState.None;
-            InterpretCoords( e.X, e.Y, out listRegion, out nSubItem, out nCellY, out nItem, out nColumn, out nState );
+            InterpretCoords( e.X, e.Y, out listRegion, out nCellX, out nCellY, out nItem, out nColumn, out nState );
 
             if ( ListRegion.PlusMinus == listRegion )
             {
@@ -1872,7 +1872,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         private const int ICON_HEIGHT = 10;
         #endregion
         #endregion
-        private delegate void SortColumnDelegate(ColumnName columnToStart);
+        private delegate void SortColumnDelegate(ColumnName columnToSort);
         private System.Drawing.Font m_DataColumnFont;
     }
 }

@@ -128,34 +128,34 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // The loop works on a copy of the list because entries are removed from
                 // longMessages inside it. Removing them from the list being enumerated would
                 // throw.
-                List<LongMessage> mes = longMessages.GetRange(0, longMessages.Count);
+                List<LongMessage> openMessages = longMessages.GetRange(0, longMessages.Count);
 
-                foreach (LongMessage l in mes)
+                foreach (LongMessage longMessage in openMessages)
                 {
-                    bool notExpeded = false;
-                    // notExpeded is set by the session check. If it is set, the frame still goes
+                    bool notExpected = false;
+                    // notExpected is set by the session check. If it is set, the frame still goes
                     // through AddMessage, but the session is then dropped instead of being
                     // completed.
-                    if (l.IsExpectedMessage(monitorData.Time, monitorData.ID, monitorData.CANUniqueID, monitorData.Payload, ref notExpeded))
+                    if (longMessage.IsExpectedMessage(monitorData.Time, monitorData.ID, monitorData.CANUniqueID, monitorData.Payload, ref notExpected))
                     {
                         try
                         {
-                            l.AddMessage(monitorData.Time, monitorData.ID, monitorData.CANUniqueID, monitorData.Payload);
-                            if (notExpeded || l.HasProtocolError)
+                            longMessage.AddMessage(monitorData.Time, monitorData.ID, monitorData.CANUniqueID, monitorData.Payload);
+                            if (notExpected || longMessage.HasProtocolError)
                             {
-                                longMessages.Remove(l);
+                                longMessages.Remove(longMessage);
                             }
-                            else if (l.MessageIsComplete())
+                            else if (longMessage.MessageIsComplete())
                             {
                                 // A finished session becomes one JMonitorData entry that takes the
                                 // direction and parent of the frame that completed it.
-                                j1939tpMessages.Add(new JMonitorData(l, monitorData.MessageDirection, monitorData.Parent));
-                                longMessages.Remove(l);
+                                j1939tpMessages.Add(new JMonitorData(longMessage, monitorData.MessageDirection, monitorData.Parent));
+                                longMessages.Remove(longMessage);
                             }
                         }
                         catch (LongMessageException)
                         {
-                            longMessages.Remove(l);
+                            longMessages.Remove(longMessage);
                         }
                     }
                 }
@@ -571,14 +571,14 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                                 if (monitorData.MonitoringMsg.TypeOfFrame == ContentType.Frame)
                                     AddLINFrameSignals(monitorData, treeNode);
                                 else if (monitorData.MonitoringMsg.TypeOfFrame == ContentType.Event)
-                                    AddLINEventignals(monitorData, treeNode);
+                                    AddLINEventSignals(monitorData, treeNode);
                             }
                             else
                             {
                                 if (monitorData.LINFrameType == ContentType.Frame)
                                     AddLINFrameSignals(monitorData, treeNode);
                                 else if (monitorData.LINFrameType == ContentType.Event)
-                                    AddLINEventignals(monitorData, treeNode);
+                                    AddLINEventSignals(monitorData, treeNode);
                             }
                         }
                     }
@@ -591,7 +591,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
         }
 
-        private void AddLINEventignals(IMonitorData monitorData, TreeNode treeNode)
+        private void AddLINEventSignals(IMonitorData monitorData, TreeNode treeNode)
         {
             TreeRow busTreeRow = new TreeRow(treeNode);
             {

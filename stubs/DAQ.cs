@@ -89,8 +89,8 @@ namespace torneTec.BusNavigator.Internal
                 {
                     return CAN(time, deltaTime, uniqueId, id, (Direction)direction, items[7] == "E", data);
                 }
-                uint a = uint.Parse(items[9]), b = uint.Parse(items[10]);
-                return id == 255 ? LINEvent(time, deltaTime, uniqueId, a, b) : LIN(time, deltaTime, uniqueId, id, data, a, b);
+                uint checksumOrEventId = uint.Parse(items[9]), statusOrEventSubId = uint.Parse(items[10]);
+                return id == 255 ? LINEvent(time, deltaTime, uniqueId, checksumOrEventId, statusOrEventSubId) : LIN(time, deltaTime, uniqueId, id, data, checksumOrEventId, statusOrEventSubId);
             }
             catch (Exception e) when (e is FormatException || e is OverflowException)
             {
