@@ -151,7 +151,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                             m_LINFrameError = false;
                             m_LINEventID = uint.Parse(items[9], NumberFormatInfo.InvariantInfo);
                             m_LINEventSubID = uint.Parse(items[10], NumberFormatInfo.InvariantInfo);
-                            m_MessageName = "LIN Event Frame";
+                            m_MessageName = CANMMConstants.STR_LIN_FRAME_EVENT_NAME;
                         }
                         else
                         {

@@ -301,7 +301,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 // A LIN event frame always gets this fixed name, whatever the database lookup
                 // returned.
-                m_MessageName = "LIN Event Frame";
+                m_MessageName = CANMMConstants.STR_LIN_FRAME_EVENT_NAME;
             }
         }
         #endregion

@@ -356,7 +356,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// </summary>
         private static bool isModeDependent(int rtiSignalType)
         {
-            return (2==rtiSignalType);
+            return (CANMMConstants.ModeDependentSignal==rtiSignalType);
         }
 
         /// <summary>
@@ -434,7 +434,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                                 // Data type codes other than 1 to 3 stay Unknown.
                                 if (0 == canSignal.DataType)
                                     sigDataType = CANSignalDataType.Unknown;
-                                else if (1 == canSignal.DataType)
+                                else if (CANMMConstants.SignedSignal == canSignal.DataType)
                                     sigDataType = CANSignalDataType.Signed;
                                 else if (2 == canSignal.DataType)
                                     sigDataType = CANSignalDataType.Unsigned;
@@ -529,13 +529,13 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                             }
                             else if (monitorData.BusType == BusType.LIN && busSignal == null)
                             {
-                                if (string.Compare(treeRow.Text, "<Checksum>") == 0)
+                                if (string.Compare(treeRow.Text, CANMMConstants.STR_LIN_FRAME_CHECKSUM_TEXT) == 0)
                                     treeRow.Cells[5].Text = GetFrameChecksumString(monitorData);
-                                else if (string.Compare(treeRow.Text, "<Mode>") == 0)
+                                else if (string.Compare(treeRow.Text, CANMMConstants.STR_LIN_FRAME_MODE_TEXT) == 0)
                                     treeRow.Cells[5].Text = GetFrameModeString(monitorData);
-                                else if (string.Compare(treeRow.Text, "<Type>") == 0)
+                                else if (string.Compare(treeRow.Text, CANMMConstants.STR_LIN_FRAME_TYPE_TEXT) == 0)
                                     treeRow.Cells[5].Text = GetFrameTypeString(monitorData);
-                                else if (string.Compare(treeRow.Text, "<Status>") == 0)
+                                else if (string.Compare(treeRow.Text, CANMMConstants.STR_LIN_FRAME_STATUS_TEXT) == 0)
                                     treeRow.Cells[5].Text = GetFrameStatusString(monitorData);
                             }
                         }
@@ -595,7 +595,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             TreeRow busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Event>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_EVENT_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -605,7 +605,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Event detail>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_EVENT_DETAIL_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -619,7 +619,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             TreeRow busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Checksum>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_CHECKSUM_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -629,7 +629,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Mode>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_MODE_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -639,7 +639,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Type>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_TYPE_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -649,7 +649,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
             busTreeRow = new TreeRow(treeNode);
             {
-                busTreeRow.Cells.Add(new TreeCell("<Status>"));
+                busTreeRow.Cells.Add(new TreeCell(CANMMConstants.STR_LIN_FRAME_STATUS_TEXT));
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
                 busTreeRow.Cells.Add(new TreeCell());
@@ -679,15 +679,15 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
 
             if (eventID == 1) //  Wake-up frame 
-                frameEvent = "Wake up";
+                frameEvent = CANMMConstants.STR_EVENT_WAKEUP;
             else if (eventID == 2) // Sleep frame
-                frameEvent = "Sleep";
+                frameEvent = CANMMConstants.STR_EVENT_SLEEP;
             else if (eventID == 3) // Header error
-                frameEvent = "Header error";
+                frameEvent = CANMMConstants.STR_EVENT_HEADER;
             else if (eventID == 4) // Bus error
-                frameEvent = "Bus error";
+                frameEvent = CANMMConstants.STR_EVENT_BUS;
             else if (eventID == 5) //Sys  error
-                frameEvent = "System error";
+                frameEvent = CANMMConstants.STR_EVENT_SYSTEM;
            
             return frameEvent;
         }
@@ -716,39 +716,39 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             if (eventID == 1) // Wake-up frame
             {
                 if (eventSubID == 1)
-                    frameEventDetail = "Wake-up signal received";
+                    frameEventDetail = CANMMConstants.STR_EVENT_WAKEUP_SIGNALRECEIVED;
                 else if (eventSubID == 2)
-                    frameEventDetail = "Header received";
+                    frameEventDetail = CANMMConstants.STR_EVENT_WAKEUP_HEADERRECEIVED;
 
             }
             else if (eventID == 2) // Sleep frame
             {
                 if (eventSubID == 3)
-                    frameEventDetail = "Sleep command received";
+                    frameEventDetail = CANMMConstants.STR_EVENT_SLEEP_COMMANRECEIVED;
                 else if (eventSubID == 4)
-                    frameEventDetail = "No bus activity";
+                    frameEventDetail = CANMMConstants.STR_EVENT_SLEEP_NOBUSACTIVITY;
                 else if (eventSubID == 5)
-                    frameEventDetail = "Forced by internal function call";
+                    frameEventDetail = CANMMConstants.STR_EVENT_SLEEP_INTERNALFUNCTIONCALL;
             }
 
             else if (eventID == 3) // Header error
             {
                 if (eventSubID == 10) //  HeadSyncField
-                    frameEventDetail = "Header sync field error";
+                    frameEventDetail = CANMMConstants.STR_EVENT_HEADER_SYNCFIELD;
                 else if (eventSubID == 11)
-                    frameEventDetail = "Header PID parity error";
+                    frameEventDetail = CANMMConstants.STR_EVENT_HEADER_PIDPARITY;
                 else if (eventSubID == 12)
-                    frameEventDetail = "Header bit error";
+                    frameEventDetail = CANMMConstants.STR_EVENT_HEADER_BIT;
             }
             else if (eventID == 4) // Bus error
             {
                 if (eventSubID == 20) 
-                    frameEventDetail = "Extra bytes detected";
+                    frameEventDetail = CANMMConstants.STR_EVENT_BUS_EXTRABYTES;
             }
 
             else if (eventID == 5) //Sys  error
                 if(eventSubID == 30)
-                    frameEventDetail = "Data lost";
+                    frameEventDetail = CANMMConstants.STR_EVENT_SYSTEM_DATALOST;
 
 
             return frameEventDetail;
@@ -782,16 +782,16 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // A frame without the enhanced-checksum flag is reported as classic, so the mode
                 // text is never empty.
                 if (!Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_ENHANCEDCHECKSUM; }))
-                    frameMode = "Classic checksum";
+                    frameMode = CANMMConstants.STR_FRAME_CLASSIC_CHECKSUM;
                 else
-                    frameMode = "Enhanced checksum";
+                    frameMode = CANMMConstants.STR_FRAME_ENHANCED_CHECKSUM;
 
                 if (Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_LOOPBACK; }))
                 {
                     if (!String.IsNullOrEmpty(frameMode))
-                        frameMode += ", ";
+                        frameMode += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                    frameMode += "Loopback";
+                    frameMode += CANMMConstants.STR_FRAME_LOOPBACK;
                 }
                     
             }
@@ -800,16 +800,16 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 		        // In the raw status word, bit 5 means enhanced checksum and bit 4 means loopback.
 		        // Example: 0x30 gives "Enhanced checksum, Loopback".
 		        if (((monitorData.LINFrameStatus >> 5) & 0x01) == 0x01)
-                    frameMode = "Enhanced checksum";
+                    frameMode = CANMMConstants.STR_FRAME_ENHANCED_CHECKSUM;
 		        else
-                    frameMode = "Classic checksum";
+                    frameMode = CANMMConstants.STR_FRAME_CLASSIC_CHECKSUM;
 
                 if (((monitorData.LINFrameStatus >> 4) & 0x01) == 0x01)
                 {
                     if (!String.IsNullOrEmpty(frameMode))
-                        frameMode += ", ";
+                        frameMode += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                    frameMode += "Loopback";
+                    frameMode += CANMMConstants.STR_FRAME_LOOPBACK;
                 }
             }
             return frameMode;
@@ -824,22 +824,22 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // Both branches read the frame type from the monitor data. An unknown or unlisted
                 // type is shown as a single space, not as an empty string.
                 if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unconditional)
-                    frameType = "Unconditional";
+                    frameType = CANMMConstants.STR_TYPE_UNCONDITIONAL;
                 else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.EventTriggered)
-                    frameType = "Event triggered";
+                    frameType = CANMMConstants.STR_TYPE_EVENTTRIGGERED;
                 else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Sporadic)
-                    frameType = "Sporadic";
+                    frameType = CANMMConstants.STR_TYPE_SPORADIC;
                 else frameType = " ";
 
             }
             else if(monitorMsg == null && monitorData.LINCFGFrameType != torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unknown)
             {
                 if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unconditional)
-                    frameType = "Unconditional";
+                    frameType = CANMMConstants.STR_TYPE_UNCONDITIONAL;
                 else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.EventTriggered)
-                    frameType = "Event triggered";
+                    frameType = CANMMConstants.STR_TYPE_EVENTTRIGGERED;
                 else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Sporadic)
-                    frameType = "Sporadic";  
+                    frameType = CANMMConstants.STR_TYPE_SPORADIC;  
             }
             else frameType = " ";
             return frameType;
@@ -854,34 +854,34 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 // If an error flag is set but none of the four listed flags are present, the
                 // status text is empty.
                 if (!monitorMsg.ErrorInFrame)
-                    frameStatus = "Ok";
+                    frameStatus = CANMMConstants.STR_FRAME_ERR_OK;
                 else
                 {
                     if (Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_CHECKSUM; }))
-                        frameStatus = "Checksum error";
+                        frameStatus = CANMMConstants.STR_FRAME_ERR_CHECKSUM;
 
                     if (Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_SLAVENORESPONSE; }))
                     {
                         if(!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Slave not responding";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_SNR;
                     }
 
                     if (Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_DATALOST; }))
                     {
                         if (!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Data lost";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_DATA_LOST;
                     }
 
                     if (Array.Exists<FrameStatus>(monitorMsg.StatusOfFrame, delegate(FrameStatus fs) { return fs == FrameStatus.FRAMESTATUS_FRAMINGERROR; }))
                     {
                         if (!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Framing error";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_FRAMING;
                     }                   
                 }
 
@@ -890,35 +890,35 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             else
             {
                 if (!monitorData.LINFrameError)
-                    frameStatus = "Ok";
+                    frameStatus = CANMMConstants.STR_FRAME_ERR_OK;
                 else
                 {
                     // Bits 0 to 3 of the raw status word mean checksum error, slave not
                     // responding, data lost and framing error, in that order. Example: 0x5 gives
                     // "Checksum error, Data lost".
                     if ((monitorData.LINFrameStatus & 0x1) == 0x1)
-                        frameStatus = "Checksum error";
+                        frameStatus = CANMMConstants.STR_FRAME_ERR_CHECKSUM;
 
                     if (((monitorData.LINFrameStatus >> 1) & 0x1) == 0x1)
                     {
                         if (!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Slave not responding";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_SNR;
                     }
                     if (((monitorData.LINFrameStatus >> 2) & 0x1) == 0x1)
                     {
                         if (!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Data lost";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_DATA_LOST;
                     }
                     if (((monitorData.LINFrameStatus >> 3) & 0x1) == 0x1)
                     {
                         if (!String.IsNullOrEmpty(frameStatus))
-                            frameStatus += ", ";
+                            frameStatus += CANMMConstants.STR_LIN_FRAME_STATUS_SEPERATOR;
 
-                        frameStatus += "Framing error";
+                        frameStatus += CANMMConstants.STR_FRAME_ERR_FRAMING;
                     }
                 }
             }
