@@ -55,13 +55,13 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// The field stores the file offset of the No.of logged messages in the
         /// section header (LOG_FILE_HEADER 0)
         /// </summary>
-        private int m_numMessagesOffset = 20;
+        private int m_numMessagesOffset = numMessagesOffset;
 
         /// <summary>
         /// The field stores the file offset of the No.of logged characters in the
         /// section header (LOG_FILE_HEADER 0)
         /// </summary>
-        private int m_numCharsOffset = 48;
+        private int m_numCharsOffset = numCharsOffset;
 
         /// <summary>
         /// Specifies weather the master header should contain the entries of the CAN or LIN

@@ -20,7 +20,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         protected override void AddItem(IMonitorData monitorData)
         {
             // Messages are grouped by ID in hexadecimal, e.g. ID 291 becomes node "0x123".
-            string key = monitorData.ID.ToString("X", CultureInfo.InvariantCulture).Insert(0, "0x");
+            string key = monitorData.ID.ToString(Constants.HexFormat, CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
             TreeNode node;
 
             node = m_BusMonitoringControlView.Nodes.Find(key);
@@ -56,8 +56,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 IMonitorData monitorData = row.MonitorData;
 
                 // Column 0 is delta time and column 1 absolute time.
-                row.Cells[0].Text = monitorData.DeltaTime.ToString("000.0000", ViewUpdater.m_customNumberInfo);
-                row.Cells[1].Text = monitorData.Time.ToString("000.0000", ViewUpdater.m_customNumberInfo);
+                row.Cells[0].Text = monitorData.DeltaTime.ToString(Constants.NumberFormat, ViewUpdater.m_customNumberInfo);
+                row.Cells[1].Text = monitorData.Time.ToString(Constants.NumberFormat, ViewUpdater.m_customNumberInfo);
 
                 row.Cells[2].Text = monitorData.Name;
                 row.Cells[3].Text = monitorData.MessageDirection.ToString();

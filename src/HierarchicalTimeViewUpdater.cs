@@ -17,7 +17,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         protected override void AddItem(IMonitorData monitorData)
         {
             // format the timestamp
-            string timestamp = monitorData.Time.ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
+            string timestamp = monitorData.Time.ToString(Constants.NumberFormat, System.Globalization.CultureInfo.InvariantCulture);
 
             // search if this node is already added
             TreeNode timeStampNode = m_BusMonitoringControlView.Nodes.Find(timestamp);
@@ -71,10 +71,10 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 IMonitorData monitorData = treeRow.MonitorData;
 
                 // Delta Time
-                treeRow.Cells[0].Text = monitorData.DeltaTime.ToString("000.0000", m_customNumberInfo);
+                treeRow.Cells[0].Text = monitorData.DeltaTime.ToString(Constants.NumberFormat, m_customNumberInfo);
 
                 // ID
-                treeRow.Cells[1].Text = monitorData.ID.ToString("X", System.Globalization.CultureInfo.InvariantCulture).Insert(0, "0x");
+                treeRow.Cells[1].Text = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
 
                 // Name
                 treeRow.Cells[2].Text = monitorData.Name;

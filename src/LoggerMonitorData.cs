@@ -358,8 +358,8 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(this.Time.ToString("000.0000", MonitorData.s_customNumberInfo) + STR_FILE_COLUMN_SEPERATOR);
-            sb.Append(this.DeltaTime.ToString("000.0000", MonitorData.s_customNumberInfo) + STR_FILE_COLUMN_SEPERATOR);
+            sb.Append(this.Time.ToString(Constants.NumberFormat, MonitorData.s_customNumberInfo) + STR_FILE_COLUMN_SEPERATOR);
+            sb.Append(this.DeltaTime.ToString(Constants.NumberFormat, MonitorData.s_customNumberInfo) + STR_FILE_COLUMN_SEPERATOR);
             sb.Append(this.CANUniqueID.ToString(CultureInfo.InvariantCulture) + STR_FILE_COLUMN_SEPERATOR);
             sb.Append(this.ID.ToString(CultureInfo.InvariantCulture) + STR_FILE_COLUMN_SEPERATOR);
             sb.Append(this.SDirection.ToString(CultureInfo.InvariantCulture) + STR_FILE_COLUMN_SEPERATOR);

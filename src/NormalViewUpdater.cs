@@ -48,7 +48,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 			// The label combines the hex ID, controller and direction, so the same ID on another
 			// controller or direction gets its own row; for example ID 291 on controller 2,
 			// direction Rx gives "0x123_Ctrl_2_Dir_Rx".
-			string stringId = monitorData.ID.ToString("X", CultureInfo.InvariantCulture).Insert(0, "0x");
+			string stringId = monitorData.ID.ToString(Constants.HexFormat, CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
 			string nameOfNode = stringId + "_Ctrl_" + monitorData.CANUniqueID.ToString() + "_Dir_" +
 				monitorData.MessageDirection.ToString();
 
@@ -101,9 +101,9 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 			{
 				IMonitorData monData = treenode.MonitorData;
 
-				treenode.Text = monData.ID.ToString("X").Insert(0, "0x");
-				treenode.Row.Cells[0].Text = monData.DeltaTime.ToString("000.0000", m_customNumberInfo);
-				treenode.Row.Cells[1].Text = monData.Time.ToString("000.0000", m_customNumberInfo);
+				treenode.Text = monData.ID.ToString(Constants.HexFormat).Insert(0, Constants.HexStringPaddingFormat);
+				treenode.Row.Cells[0].Text = monData.DeltaTime.ToString(Constants.NumberFormat, m_customNumberInfo);
+				treenode.Row.Cells[1].Text = monData.Time.ToString(Constants.NumberFormat, m_customNumberInfo);
 				treenode.Row.Cells[2].Text = monData.Name;
 				treenode.Row.Cells[3].Text = monData.MessageDirection.ToString();
 				treenode.Row.Cells[4].Text = monData.DataLength.ToString(CultureInfo.InvariantCulture);

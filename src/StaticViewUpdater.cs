@@ -33,7 +33,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
             // Key and text begin as the hex ID, e.g. ID 291 gives "0x123"; the key then gets the
             // controller and direction appended.
-            nodeKey = nodeName = monitorData.ID.ToString("X", System.Globalization.CultureInfo.InvariantCulture).Insert(0, "0x");
+            nodeKey = nodeName = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
 
             // Unique CAN single channel in the list
             nodeKey = nodeKey + "_Ctrl_" + monitorData.CANUniqueID.ToString() + "_Dir_" +
@@ -95,14 +95,14 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     IMonitorData monitorData = node.MonitorData;
                     
                     // 1. Update node
-                    node.Text = monitorData.ID.ToString("X", System.Globalization.CultureInfo.InvariantCulture).Insert(0, "0x");
+                    node.Text = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
                     // Display the node data only if it is message mode, no need to update status row for signals
                     int indexToUpdate = 0;
                     // Time - Absolute
-                    node.Row.Cells[indexToUpdate].Text = monitorData.DeltaTime.ToString("000.0000", m_customNumberInfo);
+                    node.Row.Cells[indexToUpdate].Text = monitorData.DeltaTime.ToString(Constants.NumberFormat, m_customNumberInfo);
 
                     // Time - Relative
-                    node.Row.Cells[++indexToUpdate].Text = monitorData.Time.ToString("000.0000", m_customNumberInfo);
+                    node.Row.Cells[++indexToUpdate].Text = monitorData.Time.ToString(Constants.NumberFormat, m_customNumberInfo);
 
                     // VF_Name
                     node.Row.Cells[++indexToUpdate].Text = monitorData.Name;
