@@ -17,7 +17,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         protected override void AddItem(IMonitorData monitorData)
         {
             // format the timestamp
-            string timestamp = monitorData.Time.ToString(Constants.NumberFormat, System.Globalization.CultureInfo.InvariantCulture);
+            string timestamp = monitorData.Time.ToString(Constants.NumberFormat, CultureInfo.InvariantCulture);
 
             // search if this node is already added
             TreeNode timeStampNode = m_BusMonitoringControlView.Nodes.Find(timestamp);
@@ -74,7 +74,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 treeRow.Cells[0].Text = monitorData.DeltaTime.ToString(Constants.NumberFormat, m_customNumberInfo);
 
                 // ID
-                treeRow.Cells[1].Text = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
+                treeRow.Cells[1].Text = monitorData.ID.ToString(Constants.HexFormat, CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
 
                 // Name
                 treeRow.Cells[2].Text = monitorData.Name;
@@ -83,7 +83,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 treeRow.Cells[3].Text = monitorData.MessageDirection.ToString();
 
                 // DataLength
-                treeRow.Cells[4].Text = monitorData.DataLength.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                treeRow.Cells[4].Text = monitorData.DataLength.ToString(CultureInfo.InvariantCulture);
 
                 // Data
                 treeRow.Cells[5].Text = monitorData.Data;

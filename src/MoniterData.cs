@@ -35,7 +35,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             this.m_Parent = parent;
             // This reads BusType, which walks the parent chain, so the parent must already be
             // stored above.
-            this.m_MessageName = torneTec.BusNavigator.BusConfigurationDocument.ConfigurationHelper.GetMessageName(this.CANUniqueID, this.PGN, parent, this.BusType); 
+            this.m_MessageName = ConfigurationHelper.GetMessageName(this.CANUniqueID, this.PGN, parent, this.BusType); 
         }  
 		#region  IMonitorData Implementation
 
@@ -175,7 +175,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         {
             get
             {
-                return torneTec.BusNavigator.BusConfigurationDocument.ConfigurationHelper.GetDatabaseId(this.longMsg.CANUniqueID, this.m_Parent, this.BusType);
+                return ConfigurationHelper.GetDatabaseId(this.longMsg.CANUniqueID, this.m_Parent, this.BusType);
             }
             set { }
         }

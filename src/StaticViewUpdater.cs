@@ -33,7 +33,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
 
             // Key and text begin as the hex ID, e.g. ID 291 gives "0x123"; the key then gets the
             // controller and direction appended.
-            nodeKey = nodeName = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
+            nodeKey = nodeName = monitorData.ID.ToString(Constants.HexFormat, CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
 
             // Unique CAN single channel in the list
             nodeKey = nodeKey + "_Ctrl_" + monitorData.CANUniqueID.ToString() + "_Dir_" +
@@ -95,7 +95,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     IMonitorData monitorData = node.MonitorData;
                     
                     // 1. Update node
-                    node.Text = monitorData.ID.ToString(Constants.HexFormat, System.Globalization.CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
+                    node.Text = monitorData.ID.ToString(Constants.HexFormat, CultureInfo.InvariantCulture).Insert(0, Constants.HexStringPaddingFormat);
                     // Display the node data only if it is message mode, no need to update status row for signals
                     int indexToUpdate = 0;
                     // Time - Absolute
@@ -111,7 +111,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                     node.Row.Cells[++indexToUpdate].Text = monitorData.MessageDirection.ToString();
 
                     // DataLength
-                    node.Row.Cells[++indexToUpdate].Text = monitorData.DataLength.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    node.Row.Cells[++indexToUpdate].Text = monitorData.DataLength.ToString(CultureInfo.InvariantCulture);
 
                     // Data
                     node.Row.Cells[++indexToUpdate].Text = monitorData.Data;

@@ -191,7 +191,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// </summary>
         /// <param name="nameOfColumn">Name of the column on which to sort the rows</param>
         /// <param name="ascDesc">Direction of the sort</param>
-        public void Sort(ColumnName nameOfColumn, SortDirection ascDesc, torneTec.BusNavigator.Internal.IBnMonitoringConfigurationProvider iBnMonitoringConfigurationProvider)
+        public void Sort(ColumnName nameOfColumn, SortDirection ascDesc, IBnMonitoringConfigurationProvider iBnMonitoringConfigurationProvider)
         {
             TreeRowsComparer comparer = null;
             // Errors from building the comparer or from sorting are swallowed, so the caller gets
@@ -280,7 +280,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         #endregion
 
         #region Constructors		
-        public MonitorData(torneTec.BusNavigator.Internal.IBnDAQMonitoringMsg dAQMonitoringMsg, Object parent)
+        public MonitorData(IBnDAQMonitoringMsg dAQMonitoringMsg, Object parent)
         {
             m_MessageName = String.Empty;
             m_Data = String.Empty; // used as a cache of payload as a string

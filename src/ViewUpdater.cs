@@ -427,7 +427,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                         {
                             IBnPhysicalSignal monitoredSignal = (IBnPhysicalSignal)monitoredMsg.PhysicalSignals.Item(i);
 
-                            if (monitorData.BusType == torneTec.BusNavigator.Automation.BusType.CAN)
+                            if (monitorData.BusType == BusType.CAN)
                             {
                                 IBnCANPhysicalSignal canSignal = (IBnCANPhysicalSignal)monitoredSignal;
                                 CANSignalDataType sigDataType = CANSignalDataType.Unknown;
@@ -447,7 +447,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                                     convertSignalType((CANMMConstants.CANMMMessageType)canSignal.ByteLayout), canSignal.Factor, monitoredSignal.Offset,
                                     canSignal.IsModeManager, isModeDependent(canSignal.Type), (ulong)canSignal.ModeIndex, sigDataType));
                             }
-                            else if (monitorData.BusType == torneTec.BusNavigator.Automation.BusType.LIN)
+                            else if (monitorData.BusType == BusType.LIN)
                             {
                                 IBnLINPhysicalSignal linSignal = (IBnLINPhysicalSignal)monitoredSignal;
 
@@ -823,22 +823,22 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             {
                 // Both branches read the frame type from the monitor data. An unknown or unlisted
                 // type is shown as a single space, not as an empty string.
-                if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unconditional)
+                if (monitorData.LINCFGFrameType == FrameType.Unconditional)
                     frameType = CANMMConstants.STR_TYPE_UNCONDITIONAL;
-                else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.EventTriggered)
+                else if (monitorData.LINCFGFrameType == FrameType.EventTriggered)
                     frameType = CANMMConstants.STR_TYPE_EVENTTRIGGERED;
-                else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Sporadic)
+                else if (monitorData.LINCFGFrameType == FrameType.Sporadic)
                     frameType = CANMMConstants.STR_TYPE_SPORADIC;
                 else frameType = " ";
 
             }
-            else if(monitorMsg == null && monitorData.LINCFGFrameType != torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unknown)
+            else if(monitorMsg == null && monitorData.LINCFGFrameType != FrameType.Unknown)
             {
-                if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Unconditional)
+                if (monitorData.LINCFGFrameType == FrameType.Unconditional)
                     frameType = CANMMConstants.STR_TYPE_UNCONDITIONAL;
-                else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.EventTriggered)
+                else if (monitorData.LINCFGFrameType == FrameType.EventTriggered)
                     frameType = CANMMConstants.STR_TYPE_EVENTTRIGGERED;
-                else if (monitorData.LINCFGFrameType == torneTec.BusNavigator.BusConfigurationDocument.FrameType.Sporadic)
+                else if (monitorData.LINCFGFrameType == FrameType.Sporadic)
                     frameType = CANMMConstants.STR_TYPE_SPORADIC;  
             }
             else frameType = " ";
