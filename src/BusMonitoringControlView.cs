@@ -598,7 +598,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 m_Model.MonitoringConfigurationProviderChangedEvent += new System.EventHandler
                     (this.OnMonitoringConfigurationProviderChangedEvent);
                 m_Model.MonitoringStateChangedEvent += new System.EventHandler(this.OnMonitoringStateChangedEvent);
-                this.m_HostMonitoingOptionHandler.StopMonitoringEvent+= new System.EventHandler(OnStopMonitoringEvent);;
+                this.m_HostMonitoingOptionHandler.StopMonitoringEvent+= new System.EventHandler(OnStopMonitoringEvent);
             }
         }
 
@@ -610,7 +610,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 m_Model.MonitoringConfigurationProviderChangedEvent -= new System.EventHandler(
                     this.OnMonitoringConfigurationProviderChangedEvent);
                 m_Model.MonitoringStateChangedEvent -= new System.EventHandler(this.OnMonitoringStateChangedEvent);
-                this.m_HostMonitoingOptionHandler.StopMonitoringEvent-=new System.EventHandler(OnStopMonitoringEvent);;
+                this.m_HostMonitoingOptionHandler.StopMonitoringEvent-=new System.EventHandler(OnStopMonitoringEvent);
             }
         }
 
@@ -1305,7 +1305,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
                 {
                     m_ViewUpdater.UpdateItem(treeNode);
 
-                    Color color = m_ViewUpdater.SetItemForeColour(treeNode.MonitorData);
+                    Color color = m_ViewUpdater.GetItemForeColour(treeNode.MonitorData);
 
                     DrawTreeNodeRow( graphicsRows, rectRow, treeNode, (nIndex + nTreeNodeIndex), color );
 

@@ -929,7 +929,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
         /// <summary>
         /// An error takes priority over an event, so a faulty event frame is shown in red.
         /// </summary>
-        public Color SetItemForeColour(IMonitorData monitorData)
+        public Color GetItemForeColour(IMonitorData monitorData)
         {
             Color color;
 
