@@ -118,7 +118,7 @@ namespace torneTec.BusNavigator.BusMonitoringControl
             }
         }
 
-        public torneTec.BusNavigator.Internal.IBnMonitoringConfigurationProvider MonitoringConfigurationProvider
+        public IBnMonitoringConfigurationProvider MonitoringConfigurationProvider
         {
             get
             {
